@@ -137,6 +137,8 @@ namespace DuoManager.ViewModels
                     instance.OnPropertyChanged("ForceSDRToolTip");
 
                     instance.OnPropertyChanged("SandboxedToolTip");
+
+                    instance.OnPropertyChanged("SDRWhiteLevelToolTip");
                 }
             };
         }
@@ -344,6 +346,8 @@ namespace DuoManager.ViewModels
                     instance.OnPropertyChanged("SuperSamplingFactorToolTip");
 
                     instance.OnPropertyChanged("ForceSDRToolTip");
+
+                    instance.OnPropertyChanged("SDRWhiteLevelToolTip");
 
                     instance.OnPropertyChanged("IsServiceRunning");
                 }

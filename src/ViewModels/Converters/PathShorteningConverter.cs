@@ -35,9 +35,15 @@ namespace DuoManager.ViewModels.Converters
             }
 
             // If the limit is exceeded, the middle segment is replaced. For example, a
-            // 10-character limit turns C:\Users\me\file.txt into C:\...\file.txt.
+            // 10-character limit turns C:\Users\me\file.txt into C:\...\file.txt. With only the
+            // first and last segments left, "..." goes between them when segments were left out.
             if ((wipPath.Sum(p => p.Length) + ((int)wipPath.Count - 1)) > maxChars)
-                wipPath[wipPath.Count / 2] = "...";
+            {
+                if (wipPath.Count > 2)
+                    wipPath[wipPath.Count / 2] = "...";
+                else if (pathParts.Count > 0)
+                    wipPath.Insert(1, "...");
+            }
 
             return String.Join("\\", wipPath);
         }

@@ -1,4 +1,7 @@
 using DuoManager.ViewModels;
+using System;
+using System.Net;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace DuoManager.Tests
@@ -83,6 +86,40 @@ namespace DuoManager.Tests
 
             Assert.False(new MainViewModel().EnableProcessPatching);
             Assert.Equal(0, ReadValue(DuoKey, "EnableProcessPatching"));
+        }
+
+        [Fact]
+        public async Task WebUIStatusFollowsWhetherThePortAnswers()
+        {
+            var settings = new MainViewModel();
+            settings.Port = (uint)FreePort();
+
+            // Any status counts as online, an error one too.
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{settings.Port}/");
+                listener.Start();
+                listener.BeginGetContext(result =>
+                {
+                    HttpListenerContext context = listener.EndGetContext(result);
+                    context.Response.StatusCode = 404;
+                    context.Response.Close();
+                }, null);
+
+                settings.UpdateWebUIStatus(null, EventArgs.Empty);
+                for (int i = 0; i < 100 && !settings.WebUIOnline; i++)
+                    await Task.Delay(50);
+                Assert.True(settings.WebUIOnline);
+                Assert.True(settings.OpenWebUICommand.CanExecute(null));
+                Assert.Null(settings.WebUICommandToolTip);
+            }
+
+            settings.UpdateWebUIStatus(null, EventArgs.Empty);
+            for (int i = 0; i < 100 && settings.WebUIOnline; i++)
+                await Task.Delay(50);
+            Assert.False(settings.WebUIOnline);
+            Assert.False(settings.OpenWebUICommand.CanExecute(null));
+            Assert.Equal("Service isn't running", settings.WebUICommandToolTip);
         }
     }
 }

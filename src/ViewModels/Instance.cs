@@ -331,7 +331,8 @@ namespace DuoManager.ViewModels
 					if (key is not null)
 					{
 						key.DeleteValue(nameof(RenderAdapter), false);
-						key.SetValue(nameof(RenderAdapter), RenderAdapter, RegistryValueKind.String);
+						if (RenderAdapter is not null)
+							key.SetValue(nameof(RenderAdapter), RenderAdapter, RegistryValueKind.String);
 					}
 				}
 			}
@@ -540,10 +541,12 @@ namespace DuoManager.ViewModels
 			{
 				using (PrincipalContext principalContext = new PrincipalContext(ContextType.Machine))
 				using (PrincipalSearcher searcher = new PrincipalSearcher(new UserPrincipal(principalContext)))
-					foreach (Principal user in searcher.FindAll())
-						if (user is UserPrincipal userPrincipal)
-							if (userPrincipal.Enabled ?? false)
-								userNames.Add(userPrincipal.SamAccountName);
+				using (PrincipalSearchResult<Principal> users = searcher.FindAll())
+					foreach (Principal user in users)
+						using (user)
+							if (user is UserPrincipal userPrincipal)
+								if (userPrincipal.Enabled ?? false)
+									userNames.Add(userPrincipal.SamAccountName);
 			}
 			catch
 			{

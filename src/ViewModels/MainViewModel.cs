@@ -238,10 +238,8 @@ namespace DuoManager.ViewModels
                     // checked against other instances or ports already in use.
                     newInstance.Port = (new Random()).Next(10000, 65535);
 
-                    // FirstOrDefault on an empty adapter list returns null, so .Description would
-                    // throw NullReferenceException. Only InvalidOperationException is caught
-                    // below.
-                    newInstance.RenderAdapter = newInstance.AvailableGraphicsAdapters.FirstOrDefault().Description;
+                    // With no adapter listed the render adapter stays unset.
+                    newInstance.RenderAdapter = newInstance.AvailableGraphicsAdapters.FirstOrDefault()?.Description;
 
                     _Instances.Keys.Add(newInstance);
 

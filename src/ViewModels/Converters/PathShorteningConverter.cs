@@ -19,6 +19,8 @@ namespace DuoManager.ViewModels.Converters
             int maxChars = int.Parse(parameter.ToString());
 
             List<string> pathParts = new List<string>(value.ToString().Split('\\'));
+            if (pathParts.Count == 1)
+                return value.ToString();
             List<string> wipPath = new List<string>();
 
             //NOTE: Put the root elements always in it

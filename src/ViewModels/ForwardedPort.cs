@@ -74,7 +74,7 @@ namespace DuoManager.ViewModels
 
         private void UnforwardPort()
         {
-            var vm = (MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext;
+            var vm = (MainViewModel)Application.Current.MainWindow.DataContext;
             vm.UnforwardPort(this);
         }
 

@@ -104,7 +104,7 @@ namespace DuoManager.ViewModels
 		}
 		private ImageSource _Icon;
 
-		public Thickness IconMargin => ((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext).IsPaneOpen ? new Thickness(5, 0, 0, 0) : new Thickness(0);
+		public Thickness IconMargin => ((MainViewModel)Application.Current.MainWindow.DataContext).IsPaneOpen ? new Thickness(5, 0, 0, 0) : new Thickness(0);
 
 		/// <summary>
 		/// Falls back to the bundled guest image when the user name is blank, the picture file does
@@ -408,7 +408,7 @@ namespace DuoManager.ViewModels
 						// The control service port is taken from the main view model, or 38299
 						// when it is unavailable; request failures are swallowed so the progress
 						// dialog still closes.
-						await http.GetAsync($"http://127.0.0.1:{((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext)?.Port ?? 38299}/instances/{Name}/start");
+						await http.GetAsync($"http://127.0.0.1:{((MainViewModel)Application.Current.MainWindow.DataContext)?.Port ?? 38299}/instances/{Name}/start");
 					}
 					catch
 					{
@@ -443,7 +443,7 @@ namespace DuoManager.ViewModels
 				using (HttpClient http = new HttpClient())
 					try
 					{
-						await http.GetAsync($"http://127.0.0.1:{((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext)?.Port ?? 38299}/instances/{Name}/stop");
+						await http.GetAsync($"http://127.0.0.1:{((MainViewModel)Application.Current.MainWindow.DataContext)?.Port ?? 38299}/instances/{Name}/stop");
 					}
 					catch
 					{
@@ -800,7 +800,7 @@ namespace DuoManager.ViewModels
 			return UserName?.Length > 0;
 		}
 
-		public string SDRWhiteLevelToolTip => ((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext).SDRWhiteLevelToolTip;
+		public string SDRWhiteLevelToolTip => ((MainViewModel)Application.Current.MainWindow.DataContext).SDRWhiteLevelToolTip;
 
 		public int SuperSamplingFactor
 		{
@@ -979,17 +979,17 @@ namespace DuoManager.ViewModels
 			}
 		}
 
-		public bool IsServiceRunning => ((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext).IsServiceRunning;
+		public bool IsServiceRunning => ((MainViewModel)Application.Current.MainWindow.DataContext).IsServiceRunning;
 
 		public string DeleteInstanceCommandToolTip => IsServiceRunning ? "Configuration changes blocked by running service" : null;
 
 		public string TestUserCredentialsCommandToolTip => IsServiceRunning ? "Configuration changes blocked by running service" : string.IsNullOrWhiteSpace(UserName) ? "You must choose a user first" : null;
 
-		public bool IsPaid => ((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext).IsPaid;
-		public bool SandboxSupported => ((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext).SandboxSupported;
-		public string SandboxedToolTip => ((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext).SandboxedToolTip;
-		public string SuperSamplingFactorToolTip => ((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext).SuperSamplingFactorToolTip;
-		public string ForceSDRToolTip => ((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext).ForceSDRToolTip;
+		public bool IsPaid => ((MainViewModel)Application.Current.MainWindow.DataContext).IsPaid;
+		public bool SandboxSupported => ((MainViewModel)Application.Current.MainWindow.DataContext).SandboxSupported;
+		public string SandboxedToolTip => ((MainViewModel)Application.Current.MainWindow.DataContext).SandboxedToolTip;
+		public string SuperSamplingFactorToolTip => ((MainViewModel)Application.Current.MainWindow.DataContext).SuperSamplingFactorToolTip;
+		public string ForceSDRToolTip => ((MainViewModel)Application.Current.MainWindow.DataContext).ForceSDRToolTip;
 
 		public string SunshineCommandToolTip
 		{
@@ -1038,7 +1038,7 @@ namespace DuoManager.ViewModels
 			using (HttpClient http = new HttpClient())
 				try
 				{
-					HttpResponseMessage response = await http.GetAsync($"http://127.0.0.1:{((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext)?.Port ?? 38299}/instances/{Name}");
+					HttpResponseMessage response = await http.GetAsync($"http://127.0.0.1:{((MainViewModel)Application.Current.MainWindow.DataContext)?.Port ?? 38299}/instances/{Name}");
 					WebUIOnline = true;
 					string str = await response.Content.ReadAsStringAsync();
 					bool result;
@@ -1119,7 +1119,7 @@ namespace DuoManager.ViewModels
 
 		private void DeleteInstance()
 		{
-			((MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext).DeleteInstance(this);
+			((MainViewModel)Application.Current.MainWindow.DataContext).DeleteInstance(this);
 		}
 
 		private bool CanDeleteInstance()

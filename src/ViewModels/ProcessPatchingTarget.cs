@@ -81,7 +81,7 @@ namespace DuoManager.ViewModels
 
         private void RemoveProcessPatchingTarget()
         {
-            var vm = (MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext;
+            var vm = (MainViewModel)Application.Current.MainWindow.DataContext;
             vm.RemoveProcessPatchingTarget(this);
         }
 

@@ -102,7 +102,7 @@ namespace DuoManager.ViewModels
         {
             // Assumes that the main window's DataContext is a MainViewModel; any other DataContext
             // makes the cast throw.
-            var vm = (MainViewModel)((FrameworkElement)Application.Current.MainWindow).DataContext;
+            var vm = (MainViewModel)Application.Current.MainWindow.DataContext;
             vm.UnshareFolder(this);
         }
 

@@ -30,7 +30,7 @@ namespace DuoManager.ViewModels.Converters
             pathParts.RemoveAt(pathParts.Count - 1);
             // Middle segments are added from the left while the joined length is under the limit,
             // so the last one added can go over it.
-            while (pathParts.Count > 0 && (wipPath.Sum(p => p.Length) + ((int)wipPath.Count - 1)) < maxChars)
+            while (pathParts.Count > 0 && (wipPath.Sum(p => p.Length) + (wipPath.Count - 1)) < maxChars)
             {
                 wipPath.Insert(wipPath.Count - 1, pathParts[0]);
                 pathParts.RemoveAt(0);
@@ -39,7 +39,7 @@ namespace DuoManager.ViewModels.Converters
             // If the limit is exceeded, the middle segment is replaced. For example, a
             // 10-character limit turns C:\Users\me\file.txt into C:\...\file.txt. With only the
             // first and last segments left, "..." goes between them when segments were left out.
-            if ((wipPath.Sum(p => p.Length) + ((int)wipPath.Count - 1)) > maxChars)
+            if ((wipPath.Sum(p => p.Length) + (wipPath.Count - 1)) > maxChars)
             {
                 if (wipPath.Count > 2)
                     wipPath[wipPath.Count / 2] = "...";

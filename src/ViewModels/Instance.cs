@@ -54,20 +54,16 @@ namespace DuoManager.ViewModels
 			if (userName is null)
 				userName = Environment.UserName;
 
-			string name = null;
 			StringBuilder folderBuilder = new StringBuilder(1024);
-			name ??= userName;
-			SHGetUserPicturePath(name, GetUserPictureFlags.CreatePicturesDir, folderBuilder, folderBuilder.Capacity);
+			SHGetUserPicturePath(userName, GetUserPictureFlags.CreatePicturesDir, folderBuilder, folderBuilder.Capacity);
 			return folderBuilder.ToString();
 		}
 
 		public static string GetUserPicturePath(string userName, out string srcPath)
 		{
-			string name = null;
 			StringBuilder folderBuilder = new StringBuilder(1024);
 			StringBuilder srcPathBuilder = new StringBuilder(1024);
-			name ??= userName;
-			SHGetUserPicturePathEx(name, GetUserPictureFlags.CreatePicturesDir, null, folderBuilder, folderBuilder.Capacity, srcPathBuilder, srcPathBuilder.Capacity);
+			SHGetUserPicturePathEx(userName, GetUserPictureFlags.CreatePicturesDir, null, folderBuilder, folderBuilder.Capacity, srcPathBuilder, srcPathBuilder.Capacity);
 			srcPath = srcPathBuilder.ToString();
 
 			// A UNC-style source path is rebased onto the drive of the system folder, keeping

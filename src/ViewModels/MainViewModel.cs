@@ -1471,7 +1471,7 @@ namespace DuoManager.ViewModels
                 {
                     // Any HTTP response at all, including error statuses, counts as online. Only a
                     // connection failure or other exception marks it offline.
-                    var response = await httpClient.GetAsync($"http://127.0.0.1:{Port}");
+                    await httpClient.GetAsync($"http://127.0.0.1:{Port}");
 
                     WebUIOnline = true;
                 }

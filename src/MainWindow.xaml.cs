@@ -217,8 +217,8 @@ namespace DuoManager
 				var platformPicker = new PlatformPickerDialog();
 				platformPicker.Owner = this;
 
-				var result1 = await platformPicker.ShowAsync();
-				if (result1 == ContentDialogResult.Primary)
+				var platformPickerResult = await platformPicker.ShowAsync();
+				if (platformPickerResult == ContentDialogResult.Primary)
 				{
 					if (platformPicker.SelectedPlatform == PlatformPickerDialog.Platform.Patreon)
 					{

@@ -717,16 +717,16 @@ namespace DuoManager.ViewModels
 		{
 			try
 			{
-				NotificationDialog result = new NotificationDialog();
-				result.Owner = Application.Current.MainWindow;
-				result.Title = "User Credentials Test Result";
-				result.Message.Text = "Pending...";
-				result.PrimaryButtonContent = "Dismiss";
-				result.DefaultButton = ContentDialogButton.Primary;
+				NotificationDialog dialog = new NotificationDialog();
+				dialog.Owner = Application.Current.MainWindow;
+				dialog.Title = "User Credentials Test Result";
+				dialog.Message.Text = "Pending...";
+				dialog.PrimaryButtonContent = "Dismiss";
+				dialog.DefaultButton = ContentDialogButton.Primary;
 
 				// The dialog is shown before the check runs so "Pending..." is visible, and is
 				// awaited only after its text is updated.
-				Task<ContentDialogResult> dialogTask = result.ShowAsync();
+				Task<ContentDialogResult> dialogTask = dialog.ShowAsync();
 				try
 				{
 					int error = await Task.Run(() =>
@@ -777,8 +777,8 @@ namespace DuoManager.ViewModels
 
 					// Win32Exception turns the numeric error into the system message text; 0 means
 					// the credentials were accepted.
-					result.Title = error == 0 ? "Your user credentials are valid" : new Win32Exception(error).Message;
-					result.Message.Text = error == 0 ? "You're good to go!" : "Correct your input and try again!";
+					dialog.Title = error == 0 ? "Your user credentials are valid" : new Win32Exception(error).Message;
+					dialog.Message.Text = error == 0 ? "You're good to go!" : "Correct your input and try again!";
 				}
 				catch
 				{

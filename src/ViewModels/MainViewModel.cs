@@ -169,25 +169,25 @@ namespace DuoManager.ViewModels
                             {
                                 Object CurrentBuildNumberObject = hklm_CurrentVersion.GetValue("CurrentBuildNumber");
 
-                                Object CurrentBuildNumberStringObject = hklm_CurrentVersion.GetValue("CurrentBuild");
+                                Object CurrentBuildObject = hklm_CurrentVersion.GetValue("CurrentBuild");
 
-                                uint CurrentBuildNumberString = 0U;
+                                uint CurrentBuild = 0U;
 
                                 if (CurrentBuildNumberObject != null)
                                 {
                                     UInt32.TryParse(CurrentBuildNumberObject.ToString(), out CurrentBuildNumber);
                                 }
 
-                                if (CurrentBuildNumberStringObject != null)
+                                if (CurrentBuildObject != null)
                                 {
-                                    UInt32.TryParse(CurrentBuildNumberStringObject.ToString(), out CurrentBuildNumberString);
+                                    UInt32.TryParse(CurrentBuildObject.ToString(), out CurrentBuild);
                                 }
 
                                 // Reads both CurrentBuildNumber and CurrentBuild and keeps the
                                 // larger one, so a missing or unparsable value (left at 0) never
                                 // wins over a valid one. If both are absent, the result is 0,
                                 // which fails every build check.
-                                CurrentBuildNumber = Math.Max(CurrentBuildNumber, CurrentBuildNumberString);
+                                CurrentBuildNumber = Math.Max(CurrentBuildNumber, CurrentBuild);
                             }
                         }
                     }
@@ -979,7 +979,7 @@ namespace DuoManager.ViewModels
 
                     // Target keys are named by a hash of the image path and compared without
                     // regard to case, so picking the same executable twice adds only one entry.
-                    bool exists = (from va in _ProcessPatchingTargets.Keys.OfType<ProcessPatchingTarget>() where String.Compare(va.Name, imagePathHash, true)==0 select va).Any();
+                    bool exists = (from existing in _ProcessPatchingTargets.Keys.OfType<ProcessPatchingTarget>() where String.Compare(existing.Name, imagePathHash, true)==0 select existing).Any();
 
                     if (!exists)
                     {
@@ -1029,22 +1029,22 @@ namespace DuoManager.ViewModels
 
         private void ShareFolder()
         {
-            string imagePath = OpenFolderDialog("Share Folder", "Share Folder");
+            string folderPath = OpenFolderDialog("Share Folder", "Share Folder");
 
             // Requires a drive-rooted path of the form "X:\..."; anything else, including a
             // cancelled dialog (null), adds nothing.
-            if (imagePath!=null && imagePath.Length>2 && imagePath[1]==':' && imagePath[2]=='\\')
+            if (folderPath!=null && folderPath.Length>2 && folderPath[1]==':' && folderPath[2]=='\\')
             {
                 SharedDirectory directory = new SharedDirectory();
 
                 directory.Name = Guid.NewGuid().ToString();
 
-                directory.HostDirectory = imagePath;
+                directory.HostDirectory = folderPath;
 
                 // The sandbox path mirrors the host path without its trailing backslash. Sharing
                 // the system root would collide with the sandbox's own C: drive, so it is remapped
                 // to C:\HostDrive.
-                directory.SandboxDirectory = imagePath.TrimEnd('\\');
+                directory.SandboxDirectory = folderPath.TrimEnd('\\');
 
                 if (String.Compare(directory.SandboxDirectory, "C:", true)==0)
                 {
@@ -1090,13 +1090,13 @@ namespace DuoManager.ViewModels
 
                 using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                 {
-                    using (RegistryKey hklmDuoService = hklm.OpenSubKey(@"SOFTWARE\Duo"))
+                    using (RegistryKey hklmDuo = hklm.OpenSubKey(@"SOFTWARE\Duo"))
                     {
-                        if (hklmDuoService!=null)
+                        if (hklmDuo!=null)
                         {
                             // An empty or non-string value falls back to the default location
                             // under Program Files.
-                            string maybeCurrentStorageLocation = hklmDuoService.GetValue("SandboxStorageLocation", currentStorageLocation) as String;
+                            string maybeCurrentStorageLocation = hklmDuo.GetValue("SandboxStorageLocation", currentStorageLocation) as String;
 
                             if (maybeCurrentStorageLocation!=null && maybeCurrentStorageLocation.Length>0)
                             {

@@ -110,12 +110,12 @@ namespace DuoManager.ViewModels
         {
             var hostDirectory = key.GetValue("HostDirectory");
             var sandboxDirectory = key.GetValue("SandboxDirectory");
-            var writable = key.GetValue("ReadOnly");
+            var readOnly = key.GetValue("ReadOnly");
             // If any one of the three values is missing, the entry is skipped as malformed.
-            if (hostDirectory == null || sandboxDirectory == null || writable == null)
+            if (hostDirectory == null || sandboxDirectory == null || readOnly == null)
                 return null;
-            int iWritable = -1;
-            if (!int.TryParse(writable.ToString(), out iWritable))
+            int iReadOnly = -1;
+            if (!int.TryParse(readOnly.ToString(), out iReadOnly))
                 return null;
 
             var vm = new SharedDirectory();
@@ -127,7 +127,7 @@ namespace DuoManager.ViewModels
             vm.HostDirectory = hostDirectory.ToString();
             vm.SandboxDirectory = sandboxDirectory.ToString();
             // A ReadOnly value of 0 means writable; any other integer means read-only.
-            vm.Writable = iWritable == 0;
+            vm.Writable = iReadOnly == 0;
             return vm;
         }
 
